@@ -16,7 +16,7 @@ namespace QuasaRix.Auto
 {
     internal abstract class AutoDoc
     {
-        protected string Url = "http://qlvb.agency.example";
+        protected string Url = Environment.GetEnvironmentVariable("QLVB_URL") ?? "http://qlvb.agency.example";
         protected WebSocket? WebSocketClient;
         protected bool Pause { get; set; }
         protected long requestId;
@@ -51,18 +51,33 @@ namespace QuasaRix.Auto
                 PauseId = DateTime.Now.Millisecond;
             }
             Pause = pause;
+            OnPauseStateChanged?.Invoke(this, pause);
         }
 
         protected abstract Task Run(string excelPath, int row, GOVDoc doc);
 
         public async Task SetupBrowser()
         {
+            var profile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "QuasaRix-browser");
+            System.Diagnostics.Process.Start(Environment.GetEnvironmentVariable("QLVB_BROWSER") ?? "chrome",
+                $"--remote-debugging-port={6868} --user-data-dir=\"{profile}\" {Environment.GetEnvironmentVariable("QLVB_BROWSER_ARGS")} about:blank");
             var browserOptions = new ConnectOptions()
             {
                 BrowserURL = $"http://127.0.0.1:{6868}",
                 DefaultViewport = null
             };
-            this.Browser = await PuppeteerSharp.Puppeteer.ConnectAsync(browserOptions);
+            for (var tried = 0; ; tried++)
+            {
+                try
+                {
+                    this.Browser = await PuppeteerSharp.Puppeteer.ConnectAsync(browserOptions);
+                    return;
+                }
+                catch when (tried < 30)
+                {
+                    await Task.Delay(500);
+                }
+            }
         }
 
         public async Task CloseBrowser()
@@ -80,7 +95,7 @@ namespace QuasaRix.Auto
 
             }
         }
-        public async Task Start(string excelPath, IList<GOVDoc> docs)
+        public async Task Start(string excelPath, IList<GOVDoc> docs, int fromRow = 1)
         {
             var i = 0;
             while (true)
@@ -92,10 +107,10 @@ namespace QuasaRix.Auto
                 }
                 try
                 {
-                    Logable.AppendLog($"Thao tác dòng {i + 2}");
+                    Logable.AppendLog($"Thao tác dòng {fromRow + i + 1}");
 
                     var doc = docs[i];
-                    await Run(excelPath, i + 2, doc);
+                    await Run(excelPath, fromRow + i + 1, doc);
                 }
                 catch (Exception ex)
                 {
@@ -103,7 +118,7 @@ namespace QuasaRix.Auto
                 }
                 finally
                 {
-                    Logable.AppendLog($"Kết thúc thao tác dòng {i + 2}");
+                    Logable.AppendLog($"Kết thúc thao tác dòng {fromRow + i + 1}");
                 }
 
                 if(i++ >= docs.Count - 1)
@@ -312,7 +327,7 @@ namespace QuasaRix.Auto
                 {
                     try
                     {
-                        JToken payload = e.MessageData;
+                        JToken payload = JToken.Parse(e.MessageData.GetRawText());
                         if (e.MessageID.Equals("Page.screencastFrame"))
                         {
                             var message = JsonConvert.DeserializeObject<ScreenCastFrameMessage>(payload.ToString());

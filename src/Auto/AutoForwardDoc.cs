@@ -16,9 +16,8 @@ namespace QuasaRix.Auto
 
         protected override async Task Run(string excelPath, int row, GOVDoc doc)
         {
-            // Login happens only on row 2, the first data row, and the page is reused for later
-            // rows; starting at another row leaves page null.
-            if (row == 2)
+            // Login happens on the first row that runs, and the page is reused for later rows.
+            if (page == null)
                 page = await AutoLogin();
 
             Logable.AppendLog("Về trang chủ");
@@ -60,7 +59,7 @@ namespace QuasaRix.Auto
 
             // Waits for whichever appears first: the forward button of a found document or the
             // empty-table message.
-            var forwardButtonWaitRes = await WaitForAnySelectors(page, maxWait: 20, [
+            var forwardButtonWaitRes = await WaitForAnySelectors(page, maxTry: 20, selectors: [
                 "[name='A4521:frm:tvAll:j_idt9:1:j_idt10']",
                 "[id='A7856:frm:dt_data'] .ui-datatable-empty-message",
             ]) ;
@@ -83,7 +82,7 @@ namespace QuasaRix.Auto
             await page.Keyboard.PressAsync("F8");
 
             Logable.AppendLog("Chờ kết quả chuyển F8");
-            await WaitForAnySelectors(page, 15, [
+            await WaitForAnySelectors(page, maxTry: 15, selectors: [
                 ".ui-messages-info-summary",
             ]);
 

@@ -80,7 +80,7 @@ namespace QuasaRix.Auto
 
         protected override async Task Run(string excelPath, int row, GOVDoc doc)
         {
-            if (row == 2)
+            if (page == null)
                 page = await AutoLogin();
 
             Logable.AppendLog("Mở dự thảo văn bản");

@@ -58,9 +58,9 @@ namespace QuasaRix.Datastore
                         }
 
                         var row = sheet.RowsUsed().ElementAt(i);
-                        var cells = row.Cells();
+                        var cells = row.Cells(1, MaxCol);
 
-                        var filePaths = cells.ElementAt(4).GetValue<string>().Trim().Split(",");
+                        var filePaths = cells.ElementAt(4).GetValue<string>().Trim().Split(',');
 
                         if (!IsPathsExists(filePaths))
                         {
@@ -77,7 +77,7 @@ namespace QuasaRix.Datastore
                             IsImported = cells.ElementAt(5).GetValue<string>().Trim().Equals("Yes", StringComparison.OrdinalIgnoreCase),
                             DocId = cells.ElementAt(6).GetValue<string>().Trim(),
                             IsForwarded = cells.ElementAt(7).GetValue<string>().Trim().Equals("Yes", StringComparison.OrdinalIgnoreCase),
-                            Places = cells.ElementAt(8).GetValue<string>().Trim().Split(",").Select(s => s.Trim()).ToArray(),
+                            Places = cells.ElementAt(8).GetValue<string>().Trim().Split(',').Select(s => s.Trim()).ToArray(),
                         };
 
                         if(string.IsNullOrEmpty(govDoc.DocType) || string.IsNullOrEmpty(govDoc.Signer) || string.IsNullOrEmpty(govDoc.Description) || govDoc.SelectedFiles.Length == 0)
