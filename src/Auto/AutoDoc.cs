@@ -301,7 +301,7 @@ namespace QuasaRix.Auto
             }
             catch (Exception e)
             {
-
+                throw;
             }
 
             return page;

@@ -82,12 +82,14 @@ namespace QuasaRix.Auto
             await page.Keyboard.PressAsync("F8");
 
             Logable.AppendLog("Chờ kết quả chuyển F8");
-            await WaitForAnySelectors(page, maxTry: 15, selectors: [
+            var forwardResult = await WaitForAnySelectors(page, maxTry: 15, selectors: [
                 ".ui-messages-info-summary",
             ]);
+            if (forwardResult.Value == null)
+                throw new Exception("Chuyển tiếp ID " + doc.DocId + " không thành công");
 
             Logable.AppendLog("Cập nhật Excel");
-            // Column 8 is written only after the info message wait returns.
+            // Column 8 is written only once the info message has appeared.
             await ExcelDocHandler.UpdateCell(Logable, excelPath, row, 8, "Yes");
             Logable.AppendLog("Chuyển thành công");
 

@@ -60,7 +60,7 @@ namespace QuasaRix.Datastore
                         var row = sheet.RowsUsed().ElementAt(i);
                         var cells = row.Cells(1, MaxCol);
 
-                        var filePaths = cells.ElementAt(4).GetValue<string>().Trim().Split(',');
+                        var filePaths = cells.ElementAt(4).GetValue<string>().Trim().Split(',').Select(s => s.Trim()).ToArray();
 
                         if (!IsPathsExists(filePaths))
                         {

@@ -35,7 +35,7 @@ namespace QuasaRix.Tests
             var a = Attachment("qx-a.txt");
             var b = Attachment("qx-b.txt");
             var sheet = WriteSheet(
-                ["1", "Công văn", "Báo cáo tháng", "Trần Văn An", a + "," + b, "", "", "", "Sở Nội vụ, Sở Y tế"],
+                ["1", "Công văn", "Báo cáo tháng", "Trần Văn An", a + ", " + b, "", "", "", "Sở Nội vụ, Sở Y tế"],
                 ["2", "Tờ trình", "Xin kinh phí", "Lê Thị Bình", a, "yes", "000042", "", "Sở Tài chính"]);
 
             var docs = await ExcelDocHandler.LoadExcels(new TestLog(), sheet, 1, 100);

@@ -69,23 +69,28 @@ namespace QuasaRix.Tests
         }
 
         [Fact]
-        public async Task Forward_ForwardsAKnownIdAndSkipsAnUnknownOne()
+        public async Task Forward_ForwardsAKnownIdAndSkipsAnUnknownOrUnconfirmedOne()
         {
             var a = ExcelDocHandlerTests.Attachment("qx-totrinh.txt");
             var sheet = ExcelDocHandlerTests.WriteSheet(
                 ["1", "Tờ trình", "Xin chủ trương", "Hoàng Minh Châu", a, "", "", "", "Văn phòng UBND tỉnh"],
-                ["2", "Thông báo", "Lịch họp", "Trần Văn An", a, "Yes", "999999", "", "Sở Y tế"]);
+                ["2", "Thông báo", "Lịch họp", "Trần Văn An", a, "Yes", "999999", "", "Sở Y tế"],
+                ["3", "Tờ trình", "Xin chủ trương", "Hoàng Minh Châu", a, "Yes", "", "", "Văn phòng UBND tỉnh"]);
             var importLog = new TestLog();
             await Run(new AutoImportDoc(importLog, Account), importLog, sheet, 1, 1);
             var id = Cell(sheet, 2, 7);
+            // The same draft again: the server refuses a second forward, so no success message appears.
+            await ExcelDocHandler.UpdateCell(importLog, sheet, 4, 7, id);
             var log = new TestLog();
 
             await Run(new AutoForwardDoc(log, Account), log, sheet, 1, 100);
 
             Assert.Equal("Yes", Cell(sheet, 2, 8));
             Assert.Equal("", Cell(sheet, 3, 8));
+            Assert.Equal("", Cell(sheet, 4, 8));
             Assert.True((bool)(await Drafts()).Single(d => (string)d["Id"] == id)["Forwarded"]);
             Assert.Contains("ID 999999 không tồn tại", log.Lines);
+            Assert.Contains("Chuyển tiếp ID " + id + " không thành công", log.Lines);
         }
     }
 }
