@@ -303,8 +303,6 @@ namespace QuasaRix.Auto
             {
                 throw;
             }
-
-            return page;
         }
 
         protected async Task StreamScreen(IPage page)
