@@ -1,7 +1,6 @@
 using QuasaRix.Model;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using PuppeteerSharp;
 using PuppeteerSharp.Input;
 using System;
@@ -60,10 +59,10 @@ namespace QuasaRix.Auto
         {
             var profile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "QuasaRix-browser");
             System.Diagnostics.Process.Start(Environment.GetEnvironmentVariable("QLVB_BROWSER") ?? "chrome",
-                $"--remote-debugging-port={6868} --user-data-dir=\"{profile}\" {Environment.GetEnvironmentVariable("QLVB_BROWSER_ARGS")} about:blank");
+                $"--remote-debugging-port=6868 --user-data-dir=\"{profile}\" {Environment.GetEnvironmentVariable("QLVB_BROWSER_ARGS")} about:blank");
             var browserOptions = new ConnectOptions()
             {
-                BrowserURL = $"http://127.0.0.1:{6868}",
+                BrowserURL = "http://127.0.0.1:6868",
                 DefaultViewport = null
             };
             for (var tried = 0; ; tried++)
@@ -169,19 +168,15 @@ namespace QuasaRix.Auto
             {
                 try
                 {
-                    try
+                    var element = await page.EvaluateExpressionAsync<T>(expression);
+                    if (element != null)
                     {
-
-                        var element = await page.EvaluateExpressionAsync<T>(expression);
-                        if (element != null)
-                        {
-                            return element;
-                        }
+                        return element;
                     }
-                    catch
-                    {
+                }
+                catch
+                {
 
-                    }
                 }
                 finally
                 {
@@ -228,19 +223,15 @@ namespace QuasaRix.Auto
             {
                 try
                 {
-                    try
+                    var element = await page.EvaluateExpressionAsync<T>(expression);
+                    if (element != null && element.Equals(value))
                     {
-
-                        var element = await page.EvaluateExpressionAsync<T>(expression);
-                        if (element != null && element.Equals(value))
-                        {
-                            return element;
-                        }
+                        return element;
                     }
-                    catch
-                    {
+                }
+                catch
+                {
 
-                    }
                 }
                 finally
                 {
@@ -254,63 +245,55 @@ namespace QuasaRix.Auto
         protected async Task<IPage> AutoLogin()
         {
             var page = await this.GetFirstPage();
-            try
+            await page.SetViewportAsync(new ViewPortOptions
             {
-                await page.SetViewportAsync(new ViewPortOptions
+                Width = 1800,
+                Height = 900,
+            });
+
+            Logable.AppendLog("Mở trang QLVB");
+            await this.StreamScreen(page);
+            await page.GoToAsync(this.Url);
+            await page.DeleteCookieAsync();
+            await page.ReloadAsync();
+
+
+            Logable.AppendLog("Chờ trang đăng nhập tải");
+            var firstElement = await WaitForAnySelectors(page, 60, 800, "#_58_login", ".user-fullname");
+
+            if (firstElement.Key.Equals("#_58_login") && firstElement.Value != null)
+            {
+
+                if (Url.StartsWith("http://"))
                 {
-                    Width = 1800,
-                    Height = 900,
-                });
-
-                Logable.AppendLog("Mở trang QLVB");
-                await this.StreamScreen(page);
-                await page.GoToAsync(this.Url);
-                await page.DeleteCookieAsync();
-                await page.ReloadAsync();
-
-
-                Logable.AppendLog("Chờ trang đăng nhập tải");
-                var firstElement = await WaitForAnySelectors(page, 60, 800, "#_58_login", ".user-fullname");
-
-                if (firstElement.Key.Equals("#_58_login") && firstElement.Value != null)
-                {
-
-                    if (Url.StartsWith("http://"))
-                    {
-                        var inputUsername = firstElement.Value;
-                        Logable.AppendLog("Đang điền tên đăng nhập");
-                        await inputUsername.TypeAsync(Account.Username);
-                        Logable.AppendLog("Đang điền mật khẩu");
-                        // Find the input fields for username and password and enter the login credentials
-                        var inputPassword = await page.QuerySelectorAsync("#_58_password");
-                        await inputPassword.TypeAsync(Account.Password);
-                    }
-
-                    Logable.AppendLog("Bấm đăng nhập");
-                    var buttonLogin = await page.QuerySelectorAsync("input[type=submit]");
-                    await buttonLogin.ClickAsync();
-
-                    var waitUsername = await page.WaitForSelectorAsync(".user-fullname", new WaitForSelectorOptions { Timeout = 55000 });
-                    if (waitUsername != null)
-                    {
-                        Logable.AppendLog("Đăng nhập thành công");
-                    }
-
+                    var inputUsername = firstElement.Value;
+                    Logable.AppendLog("Đang điền tên đăng nhập");
+                    await inputUsername.TypeAsync(Account.Username);
+                    Logable.AppendLog("Đang điền mật khẩu");
+                    // Find the input fields for username and password and enter the login credentials
+                    var inputPassword = await page.QuerySelectorAsync("#_58_password");
+                    await inputPassword.TypeAsync(Account.Password);
                 }
-                return page;
+
+                Logable.AppendLog("Bấm đăng nhập");
+                var buttonLogin = await page.QuerySelectorAsync("input[type=submit]");
+                await buttonLogin.ClickAsync();
+
+                var waitUsername = await page.WaitForSelectorAsync(".user-fullname", new WaitForSelectorOptions { Timeout = 55000 });
+                if (waitUsername != null)
+                {
+                    Logable.AppendLog("Đăng nhập thành công");
+                }
+
             }
-            catch (Exception e)
-            {
-                throw;
-            }
+            return page;
         }
 
         protected async Task StreamScreen(IPage page)
         {
             try
             {
-                var session = await page.Target.CreateCDPSessionAsync();
-                var cdpClient = session;
+                var cdpClient = await page.Target.CreateCDPSessionAsync();
                 await cdpClient.SendAsync("Page.enable");
                 // Start receiving frame updates
                 await cdpClient.SendAsync("Page.startScreencast", new
@@ -325,10 +308,9 @@ namespace QuasaRix.Auto
                 {
                     try
                     {
-                        JToken payload = JToken.Parse(e.MessageData.GetRawText());
                         if (e.MessageID.Equals("Page.screencastFrame"))
                         {
-                            var message = JsonConvert.DeserializeObject<ScreenCastFrameMessage>(payload.ToString());
+                            var message = JsonConvert.DeserializeObject<ScreenCastFrameMessage>(e.MessageData.GetRawText());
 
                             // Acknowledge the frame so it continues streaming
                             await cdpClient.SendAsync("Page.screencastFrameAck", new { sessionId = message.SessionId });
