@@ -42,7 +42,7 @@ namespace QuasaRix.Datastore
 
         public static async Task<IList<GOVDoc>> LoadExcels(ILogable logable, string excelPath, int fromRow, int toRow)
         {
-            var govDocs = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 logable.AppendLog("Bắt đầu đọc file " + excelPath);
                 IList<GOVDoc> result = new List<GOVDoc>();
@@ -82,18 +82,16 @@ namespace QuasaRix.Datastore
 
                         if(string.IsNullOrEmpty(govDoc.DocType) || string.IsNullOrEmpty(govDoc.Signer) || string.IsNullOrEmpty(govDoc.Description) || govDoc.SelectedFiles.Length == 0)
                         {
-                            throw new Exception($"Dữ liệu file Excel không đầy đủ");
+                            throw new Exception("Dữ liệu file Excel không đầy đủ");
                         }
 
                         result.Add(govDoc);
-                        logable.AppendLog($"Dòng {i}: {govDoc.ToString()}");
+                        logable.AppendLog($"Dòng {i}: {govDoc}");
                     }
                 }
 
                 return result;
             });
-
-            return govDocs;
         }
     }
 }
