@@ -87,15 +87,15 @@ namespace QuasaRix.Auto
             await page.GoToAsync($"{Url}/group/doc/du-thao-van-ban?sample.example={DateTime.Now.Millisecond}");
 
             Logable.AppendLog("Điền tiêu đề...");
-            var inputDocName = await page.QuerySelectorAsync("[name='A0185:frm:selLoaiVanBan_input']");
-            await TypingLikeAHuman(inputDocName, doc.DocType);
+            var inputDocType = await page.QuerySelectorAsync("[name='A0185:frm:selLoaiVanBan_input']");
+            await TypingLikeAHuman(inputDocType, doc.DocType);
             await Task.Delay(1200);
-            await inputDocName.PressAsync("Enter");
+            await inputDocType.PressAsync("Enter");
             await Task.Delay(600);
 
             Logable.AppendLog("Nhập trích yếu...");
-            var inputDescName = await page.QuerySelectorAsync("[name='A0185:frm:txtTrichYeu']");
-            await TypingLikeAHuman(inputDescName, doc.Description);
+            var inputDescription = await page.QuerySelectorAsync("[name='A0185:frm:txtTrichYeu']");
+            await TypingLikeAHuman(inputDescription, doc.Description);
             await Task.Delay(600);
 
             Logable.AppendLog("Chọn người ký: " + doc.Signer + "...");
